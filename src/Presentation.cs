@@ -24,7 +24,7 @@ public sealed class Presentation : IDisposable
         // session before the deck is used.
         if (handshake?["engine"]?.ToString() != SlideEngine)
         {
-            throw new OfficeException("presentation handshake is incompatible");
+            throw Workbook.Rejected(session, "presentation handshake is incompatible");
         }
     }
 

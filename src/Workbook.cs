@@ -20,11 +20,11 @@ public sealed class Workbook : IDisposable
         Session = session;
         Source = source;
         var handshake = JsonNode.Parse(session.Handshake())
-            ?? throw new OfficeException("workbook handshake is empty");
+            ?? throw Rejected(session, "workbook handshake is empty");
         // A handshake without a subsetId fails construction, because every workbook-wide operation
         // targets that id.
         SubsetId = handshake["subsetId"]?.GetValue<string>()
-            ?? throw new OfficeException("workbook handshake has no subsetId");
+            ?? throw Rejected(session, "workbook handshake has no subsetId");
         if (handshake["workbookSheets"] is JsonArray sheets)
         {
             foreach (var entry in sheets)
@@ -105,5 +105,11 @@ public sealed class Workbook : IDisposable
         }
 
         return response;
+    }
+
+    internal static OfficeException Rejected(Session session, string message)
+    {
+        session.Dispose();
+        return new OfficeException(message);
     }
 }
