@@ -33,7 +33,7 @@ public sealed class Workbook : IDisposable
                 // path seen.
                 if (entry?["name"] != null && entry["path"] != null)
                 {
-                    _sheets[entry["name"]!.ToString()!] = entry["path"]!.ToString()!;
+                    _sheets[entry["name"]!.ToString()] = entry["path"]!.ToString();
                 }
             }
         }
@@ -45,7 +45,7 @@ public sealed class Workbook : IDisposable
             var active = handshake["activeSheet"];
             if (active != null)
             {
-                _sheets[active["name"]!.ToString()!] = active["path"]!.ToString()!;
+                _sheets[active["name"]!.ToString()] = active["path"]!.ToString();
             }
         }
     }
